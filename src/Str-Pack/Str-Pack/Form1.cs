@@ -108,7 +108,7 @@ namespace StrPack
                 /// мы просто пропускаем его, исключая его из общего обработанного списка.
                 try
                 {
-                    fs = File.OpenRead(FilesToPack[id].Replace("//", ""));
+                    fs = File.OpenRead(FilesToPack[id].Replace("//", Path.DirectorySeparatorChar.ToString()));
 
                     BytesCount[id] = Convert.ToInt32(fs.Length);
 
@@ -141,7 +141,7 @@ namespace StrPack
                 {
 	                ///Запись заголовка - 4 байта - StOR
 	                sw.Write(new byte[] { 83, 116, 79, 82 }, 0, 4);
-                } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить"); EnablingButtons(true); thr.Abort(); }
+                } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
 	            /// Запись приблизительного размера в 4-х байтовой системе.
 	            WriteHexBytes(HexCount);
 
@@ -158,7 +158,7 @@ namespace StrPack
 
 		            try
 		            {
-			            fs = File.OpenRead(FilesToPack[id].Replace("//", ""));
+			            fs = File.OpenRead(FilesToPack[id].Replace("//", Path.DirectorySeparatorChar.ToString()));
 		            }
 		            catch
 		            {
@@ -174,7 +174,7 @@ namespace StrPack
                         try
                         {
                             sw.WriteByte(Convert.ToByte(BytesRead));
-                        } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить"); EnablingButtons(true); thr.Abort(); }
+                        } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
 		            }
                     fs.Close();
 
@@ -196,7 +196,7 @@ namespace StrPack
 		            {
 			            WriteHexBytes(CurrentRaz);
 			            WriteHexBytes(BytesCount[id]);
-		            } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить"); EnablingButtons(true); thr.Abort(); }
+		            } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
 		            CurrentRaz += BytesCount[id];
 	            }
 
@@ -205,6 +205,7 @@ namespace StrPack
 	            for (int id = 0; id < FileCount; id++)
 	            {
 		            string[] FilePaths = FilesToPack[id].Split(new string[] { "//"}, StringSplitOptions.RemoveEmptyEntries);
+		            FilePaths[FilePaths.Length - 1] = FilePaths[FilePaths.Length - 1].Replace(Path.DirectorySeparatorChar, '\\');
 
 		            byte[] buffer = new byte[FilePaths[FilePaths.Length - 1].Length];
 		            for (int j = 0; j < FilePaths[FilePaths.Length - 1].Length; j++)
@@ -216,7 +217,7 @@ namespace StrPack
                         sw.Write(buffer, 0, buffer.Length);
                         sw.WriteByte(0);
                     }
-                    catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить"); EnablingButtons(true); thr.Abort(); }
+                    catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
 	            }
 
 	            PerformingStep();
@@ -304,13 +305,13 @@ namespace StrPack
                 Array.Resize(ref FilesToPack, FilesToPack.Length + OFD.FileNames.Length);
                 for (int i = 0; i < OFD.FileNames.Length; i++)
                 {
-                    string[] strr = OFD.FileNames[i].Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strr = OFD.FileNames[i].Split(Path.DirectorySeparatorChar);
                     string strr2 = strr[0];
                     for (int j = 1; j < strr.Length - 1; j++)
                     {
-                        strr2 += "\\" + strr[j];
+                        strr2 += Path.DirectorySeparatorChar + strr[j];
                     }
-                    strr2 += "\\//" + strr[strr.Length - 1];
+                    strr2 += "//" + strr[strr.Length - 1];
                     FilesToPack[CountFilesToPack + i] = strr2;
 
                     ListViewFiles.Items.Add(strr[strr.Length - 1]);
@@ -421,11 +422,11 @@ namespace StrPack
         /// <param name="rootPath"></param>
         private void ProcessFiles(string path, string rootPath)
         {
-            string[] RRPath = rootPath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] RRPath = rootPath.Split(Path.DirectorySeparatorChar);
             string RRPath2 = RRPath[0];
             for (int j = 1; j < RRPath.Length - 1; j++)
             {
-                RRPath2 += "\\" + RRPath[j];
+                RRPath2 += Path.DirectorySeparatorChar + RRPath[j];
             }
             string[] dirs = Directory.GetDirectories(path);
             foreach (string dir in dirs)
@@ -438,8 +439,8 @@ namespace StrPack
                 Array.Resize(ref FilesToPack, FilesToPack.Length + files.Length);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    FilesToPack[Rafc + i] = files[i].Replace(RRPath2 + "\\", RRPath2 + "\\//");
-                    ListViewFiles.Items.Add(files[i].Replace(RRPath2 + "\\", ""));
+                    FilesToPack[Rafc + i] = files[i].Replace(RRPath2 + Path.DirectorySeparatorChar, RRPath2 + "//");
+                    ListViewFiles.Items.Add(files[i].Replace(RRPath2 + Path.DirectorySeparatorChar, ""));
                 }
             }
         }
