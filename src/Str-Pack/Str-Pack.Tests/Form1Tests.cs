@@ -80,6 +80,17 @@ namespace StrPack.Tests
             }
         }
 
+        /// <summary>Дожидается конца записи и поручений, что поток оставил форме; запись должна быть прервана.</summary>
+        void AssertSaveStopped(Thread thr)
+        {
+            Pump(() => !thr.IsAlive);
+            Pump(() => false, 0.5);
+            Assert.False(thr.IsAlive);
+            Assert.Equal("Прервано", Get<Label>("LabelState").Text);
+            Assert.Equal("Сохранить...", Get<Button>("ButtonSave").Text);
+            Assert.True(Get<Button>("ButtonAddFiles").Enabled);
+        }
+
         [Fact]
         public void StartClearsStatusAndKeepsButtonsAtRightEdgeAfterResize()
         {
@@ -176,14 +187,9 @@ namespace StrPack.Tests
             var thr = StartSave(str);
             Pump(() => Get<Label>("LabelState").Text.StartsWith("Пишем файл"));
             Call("ButtonSave_Click", form, EventArgs.Empty);
-            Pump(() => !thr.IsAlive);
-            Pump(() => false, 0.5);
 
-            Assert.False(thr.IsAlive);
+            AssertSaveStopped(thr);
             Assert.False(File.Exists(str));
-            Assert.Equal("Прервано", Get<Label>("LabelState").Text);
-            Assert.Equal("Сохранить...", Get<Button>("ButtonSave").Text);
-            Assert.True(Get<Button>("ButtonAddFiles").Enabled);
 
             thr = StartSave(str);
             Pump(() => Get<Label>("LabelState").Text.StartsWith("Пишем файл"));
@@ -200,12 +206,8 @@ namespace StrPack.Tests
             File.WriteAllBytes(Path.Combine(root, "x.bin"), new byte[100000]);
 
             var thr = StartSave("/dev/full"); // каждая запись сюда кончается ошибкой "нет места"
-            Pump(() => !thr.IsAlive);
-            Pump(() => false, 0.5);
 
-            Assert.Equal("Прервано", Get<Label>("LabelState").Text);
-            Assert.Equal("Сохранить...", Get<Button>("ButtonSave").Text);
-            Assert.True(Get<Button>("ButtonAddFiles").Enabled);
+            AssertSaveStopped(thr);
         }
 
         /// <summary>Читает str-архив, как загрузчик игры: "StOR", смещение таблицы, число файлов, записи, имена.</summary>
