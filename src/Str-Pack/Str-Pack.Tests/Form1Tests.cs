@@ -64,6 +64,7 @@ namespace StrPack.Tests
         Thread StartSave(string strPath)
         {
             Set("StrPath", strPath);
+            Call("EnablingButtons", false);
             var thr = new Thread(() => Call("WriteStr"));
             Set("thr", thr);
             thr.Start();
@@ -160,7 +161,7 @@ namespace StrPack.Tests
         public void SaveWritesArchiveAsTheGameReadsItAndSkipsVanishedFiles()
         {
             Open();
-            string root = AddFolder("a", "x.txt", Path.Combine("sub", "y.txt"), "gone.txt");
+            string root = AddFolder("a", "x.txt", Path.Combine("sub", "y.txt"), "gone.txt", "файл.txt");
             File.Delete(Path.Combine(root, "gone.txt"));
             string str = Path.Combine(dir, "out.str");
 
@@ -168,11 +169,12 @@ namespace StrPack.Tests
             Pump(() => !thr.IsAlive);
 
             var entries = ReadStr(str);
-            Assert.Equal(new[] { "a\\sub\\y.txt", "a\\x.txt" }, entries.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "a\\sub\\y.txt", "a\\x.txt", "a\\файл.txt" }, entries.Keys.OrderBy(k => k, StringComparer.Ordinal));
             Assert.Equal("x.txt bytes", entries["a\\x.txt"]);
             Assert.Equal(Path.Combine("sub", "y.txt") + " bytes", entries["a\\sub\\y.txt"]);
             Assert.Equal("Готово!", Get<Label>("LabelState").Text);
             Assert.True(Get<Button>("ButtonAddFiles").Enabled);
+            Assert.Equal(List.Items.Count, Get<string[]>("FilesToPack").Length); // пропущенный файл остаётся в списке
         }
 
         [Fact]
@@ -186,6 +188,9 @@ namespace StrPack.Tests
 
             var thr = StartSave(str);
             Pump(() => Get<Label>("LabelState").Text.StartsWith("Пишем файл"));
+            List.Items[0].Selected = true;
+            Call("Form1_KeyDown", form, new KeyEventArgs(Keys.Delete)); // во время записи список не меняется
+            Assert.Single(Lines);
             Call("ButtonSave_Click", form, EventArgs.Empty);
 
             AssertSaveStopped(thr);
@@ -206,8 +211,12 @@ namespace StrPack.Tests
             File.WriteAllBytes(Path.Combine(root, "x.bin"), new byte[100000]);
 
             var thr = StartSave("/dev/full"); // каждая запись сюда кончается ошибкой "нет места"
-
             AssertSaveStopped(thr);
+
+            AssertSaveStopped(StartSave(Path.Combine(dir, "нет", "out.str"))); // файл не создать
+            Call("ButtonDeleteAll_Click", form, EventArgs.Empty);
+            AddFolder("b", "small.txt");
+            AssertSaveStopped(StartSave("/dev/full")); // архив меньше буфера: ошибка только при закрытии
         }
 
         /// <summary>Читает str-архив, как загрузчик игры: "StOR", смещение таблицы, число файлов, записи, имена.</summary>
@@ -224,7 +233,7 @@ namespace StrPack.Tests
                 int entry = table + 4 + 12 * i;
                 Assert.Equal(0, BitConverter.ToInt32(data, entry));
                 int end = Array.IndexOf(data, (byte)0, name);
-                entries.Add(Encoding.ASCII.GetString(data, name, end - name),
+                entries.Add(Encoding.GetEncoding(1251).GetString(data, name, end - name),
                     Encoding.ASCII.GetString(data, BitConverter.ToInt32(data, entry + 4), BitConverter.ToInt32(data, entry + 8)));
                 name = end + 1;
             }

@@ -95,6 +95,7 @@ namespace StrPack
         private void WriteStr()
         {
             ChangingText(LabelState, "Приготавливаемся...");
+            string[] FilesToPack = (string[])this.FilesToPack.Clone(); /// Своя копия: пропущенные файлы остаются в списке окна
             int HexCount = 8; /// Общий размер всех байтов (в том числе и первых, отвечающих за HEX-файлов)
             int FileCount = FilesToPack.Length;
             /// Посчитаем общее количество байт в файлах, и размер всех полей
@@ -135,7 +136,9 @@ namespace StrPack
             }
             SettingMaximum(FileCount + 3);
 
-            using (sw = File.Open(StrPath, FileMode.Create))
+            try { sw = File.Open(StrPath, FileMode.Create); }
+            catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
+            using (sw)
             {
                 try
                 {
@@ -210,7 +213,7 @@ namespace StrPack
 		            byte[] buffer = new byte[FilePaths[FilePaths.Length - 1].Length];
 		            for (int j = 0; j < FilePaths[FilePaths.Length - 1].Length; j++)
 		            {
-			            buffer[j] = (byte)Convert.ToChar(FilePaths[FilePaths.Length - 1].Substring(j, 1));
+			            buffer[j] = System.Text.Encoding.GetEncoding(1251).GetBytes(FilePaths[FilePaths.Length - 1].Substring(j, 1))[0]; /// Имена в кодировке русской Windows (1251)
 		            }
                     try
                     {
@@ -222,7 +225,8 @@ namespace StrPack
 
 	            PerformingStep();
 	            ChangingText(LabelState, "Готово!");
-                sw.Close();
+                try { sw.Close(); }
+                catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
             }
             ChangingText(ButtonSave, "Сохранить...");
             EnablingButtons(true);
@@ -269,7 +273,7 @@ namespace StrPack
         /// <param name="e">Параметры события.</param>
         private void Form1_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Delete)
+            if (e.KeyCode == Keys.Delete && ButtonDelete.Enabled) // кнопки выключены, пока идёт запись
             {
                 DeleteItems();
             } else if (e.Control == true)
