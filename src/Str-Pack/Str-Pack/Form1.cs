@@ -187,7 +187,7 @@ namespace StrPack
 	            /// Запись количества файлов в 4-х байтовой системе.
 	            WriteHexBytes(FileCount);
 	            /// Запись дополнительных байтов + точнго размера.
-	            int CurrentRaz = 8;
+	            int CurrentOffset = 8;
 	            for (int id = 0; id < FileCount; id++)
 	            {
 		            sw.WriteByte(0);
@@ -197,10 +197,10 @@ namespace StrPack
 
 		            try
 		            {
-			            WriteHexBytes(CurrentRaz);
+			            WriteHexBytes(CurrentOffset);
 			            WriteHexBytes(BytesCount[id]);
 		            } catch { ChangingText(LabelState, "Прервано"); ChangingText(ButtonSave, "Сохранить..."); EnablingButtons(true); thr.Abort(); }
-		            CurrentRaz += BytesCount[id];
+		            CurrentOffset += BytesCount[id];
 	            }
 
 	            PerformingStep();
@@ -239,18 +239,18 @@ namespace StrPack
         /// <param name="DecToHex"></param>
         private void WriteHexBytes(int DecToHex)
         {
-            string Rres = DecToHex.ToString("X");
+            string HexString = DecToHex.ToString("X");
             /// Максимально - 8. Если больше, то тут есть какая-то ошибка.
-            if (Rres.Length > 8)
+            if (HexString.Length > 8)
                 return;
-            while (Rres.Length < 8)
+            while (HexString.Length < 8)
             {
-                Rres = "0" + Rres;
+                HexString = "0" + HexString;
             }
             string[] Hex = new string[4];
             for (int i = 0; i < 4; i++)
             {
-                Hex[i] = Rres.Substring(i * 2, 2);
+                Hex[i] = HexString.Substring(i * 2, 2);
             }
             /// Нужно перевернуть, чтобы его правильно записать.
             Array.Reverse(Hex);
