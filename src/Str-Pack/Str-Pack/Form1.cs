@@ -309,16 +309,16 @@ namespace StrPack
                 Array.Resize(ref FilesToPack, FilesToPack.Length + OFD.FileNames.Length);
                 for (int i = 0; i < OFD.FileNames.Length; i++)
                 {
-                    string[] strr = OFD.FileNames[i].Split(Path.DirectorySeparatorChar);
-                    string strr2 = strr[0];
-                    for (int j = 1; j < strr.Length - 1; j++)
+                    string[] PathParts = OFD.FileNames[i].Split(Path.DirectorySeparatorChar);
+                    string PathToPack = PathParts[0];
+                    for (int j = 1; j < PathParts.Length - 1; j++)
                     {
-                        strr2 += Path.DirectorySeparatorChar + strr[j];
+                        PathToPack += Path.DirectorySeparatorChar + PathParts[j];
                     }
-                    strr2 += "//" + strr[strr.Length - 1];
-                    FilesToPack[CountFilesToPack + i] = strr2;
+                    PathToPack += "//" + PathParts[PathParts.Length - 1];
+                    FilesToPack[CountFilesToPack + i] = PathToPack;
 
-                    ListViewFiles.Items.Add(strr[strr.Length - 1]);
+                    ListViewFiles.Items.Add(PathParts[PathParts.Length - 1]);
                 }
             }
         }
