@@ -426,11 +426,11 @@ namespace StrPack
         /// <param name="rootPath"></param>
         private void ProcessFiles(string path, string rootPath)
         {
-            string[] RRPath = rootPath.Split(Path.DirectorySeparatorChar);
-            string RRPath2 = RRPath[0];
-            for (int j = 1; j < RRPath.Length - 1; j++)
+            string[] RootPathParts = rootPath.Split(Path.DirectorySeparatorChar);
+            string RootParentPath = RootPathParts[0];
+            for (int j = 1; j < RootPathParts.Length - 1; j++)
             {
-                RRPath2 += Path.DirectorySeparatorChar + RRPath[j];
+                RootParentPath += Path.DirectorySeparatorChar + RootPathParts[j];
             }
             string[] dirs = Directory.GetDirectories(path);
             foreach (string dir in dirs)
@@ -439,12 +439,12 @@ namespace StrPack
             }
             {
                 string[] files = Directory.GetFiles(path);
-                int Rafc = FilesToPack.Length;
+                int CountFilesToPack = FilesToPack.Length;
                 Array.Resize(ref FilesToPack, FilesToPack.Length + files.Length);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    FilesToPack[Rafc + i] = files[i].Replace(RRPath2 + Path.DirectorySeparatorChar, RRPath2 + "//");
-                    ListViewFiles.Items.Add(files[i].Replace(RRPath2 + Path.DirectorySeparatorChar, ""));
+                    FilesToPack[CountFilesToPack + i] = files[i].Replace(RootParentPath + Path.DirectorySeparatorChar, RootParentPath + "//");
+                    ListViewFiles.Items.Add(files[i].Replace(RootParentPath + Path.DirectorySeparatorChar, ""));
                 }
             }
         }
